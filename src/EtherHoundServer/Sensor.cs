@@ -276,12 +276,13 @@ namespace EtherHoundServer
         }
 
         /// <summary>
-        /// Needs EHound from a successful Connect or Reconnect; before that, this throws
-        /// NullReferenceException.
+        /// Needs EHound from a successful Connect or Reconnect; before that, the setting is
+        /// skipped.
         /// </summary>
         public void SetBand(byte band)
         {
-            EHound.SetBand(band);
+            if (EHound != null)
+                EHound.SetBand(band);
         }
 
         public string GetBandStr()
@@ -295,15 +296,18 @@ namespace EtherHoundServer
 
         public void SetAutoThreshold(byte auto)
         {
-            EHound.SetAutoThreshold(auto);
+            if (EHound != null)
+                EHound.SetAutoThreshold(auto);
         }
         public void SetManualThreshold(ushort threshold)
         {
-            EHound.SetManualThreshold(threshold);
+            if (EHound != null)
+                EHound.SetManualThreshold(threshold);
         }
         public void SetOutput(byte mode)
         {
-            EHound.SetOutput(mode);
+            if (EHound != null)
+                EHound.SetOutput(mode);
         }
 
         protected virtual void NewFocusData(FocusData d)

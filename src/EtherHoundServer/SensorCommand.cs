@@ -251,12 +251,11 @@ namespace EtherHoundServer
             {
                 if (s.NoResponse)
                 {
-                    // The sensor list is only looked up once per tick; that first lookup is
-                    // triggered by the first silent sensor, which is also the only one
-                    // disconnected before reconnecting.
+                    // Each silent sensor is disconnected before it is reconnected; the sensor
+                    // list is only looked up once per tick, for the first silent sensor.
+                    s.Disconnect();
                     if (first)
                     {
-                        s.Disconnect();
                         udp = new UDP();
                         udp.LoadMacList();
                         first = false;

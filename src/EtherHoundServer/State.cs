@@ -58,5 +58,4 @@ namespace EtherHoundServer
 	public delegate void ScanDataHandler(object sender, ScanData sd);
 	public delegate void ScanAllDataHandler(object sender, ScanAllData sad);
 	public delegate void FocusDataHandler(object sender, FocusData md);
-	public delegate void ClientRequestHandler(object sender, int client, byte request, byte[] data, UInt32 len);
 }

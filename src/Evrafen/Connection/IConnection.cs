@@ -91,7 +91,4 @@ namespace Evrafen.Connection
 		}
 	};
 
-
-	//	Record event processing
-	public delegate void RecordEventHandler( object sender , RecordEventArgs e );
 }

@@ -108,9 +108,14 @@ namespace Evrafen.Controls
             get { return _XDivisions; }
             set
             {
-                // Kept at least 1; it also sets how many samples PushData keeps.
+                // Kept at least 1; it also sets how many samples PushData keeps. All five queues
+                // are cleared together so they stay aligned.
                 _XDivisions = Math.Max(1, value);
                 XData.Clear();
+                XDataStartFlag.Clear();
+                XDataCallFlag.Clear();
+                XDataStopFlag.Clear();
+                XDataTime.Clear();
             }
         }
 

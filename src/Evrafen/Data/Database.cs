@@ -87,6 +87,12 @@ namespace Evrafen.Data
                                  "Threshold INTEGER," +
                                  "Auto_Threshold INTEGER," +
                                  "Created BIGINT)";
+
+        /// <summary>
+        /// The detection reports read these views over DATA, without the seed row.
+        /// </summary>
+        private string CV_MAIN = "CREATE VIEW main AS SELECT Created AS tick FROM DATA WHERE Id>0";
+        private string CV_DETECT = "CREATE VIEW detect AS SELECT Created AS tick,DataType AS type FROM DATA WHERE Id>0";
         #endregion
 
         System.Data.SQLite.SQLiteConnection SqlConnect = new System.Data.SQLite.SQLiteConnection();
@@ -261,6 +267,8 @@ namespace Evrafen.Data
             InsertSensor(0, "", "", "", "", "", "", "", 0, 0, 0, 0);
             AddTable(CT_DATA);
             InsertData(0, 0, 0, 0, 0, 0, 0);
+            AddTable(CV_MAIN);
+            AddTable(CV_DETECT);
         }
 
         public void AddTable(string sql)
