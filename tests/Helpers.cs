@@ -8,6 +8,9 @@ using Evrafen.Data;
 
 static class Helpers
 {
+    public const string MAC0 = "00-20-4A-00-00-01";
+    public const string MAC1 = "00-20-4A-00-00-02";
+
     static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
 
     /// <summary>

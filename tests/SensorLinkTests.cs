@@ -4,12 +4,10 @@ using EtherHoundServer;
 using Evrafen.Connection;
 using SensorStandIn;
 using Xunit;
+using static Helpers;
 
 public class SensorLinkTests
 {
-    const string MAC0 = "00-20-4A-00-00-01";
-    const string MAC1 = "00-20-4A-00-00-02";
-
     [Fact]
     public void ParserFramesRecordsAndDropsAFrameWithABadEndByte()
     {

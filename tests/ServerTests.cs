@@ -5,12 +5,10 @@ using EtherHoundServer;
 using Evrafen.Connection;
 using SensorStandIn;
 using Xunit;
+using static Helpers;
 
 public class ServerTests
 {
-    const string MAC0 = "00-20-4A-00-00-01";
-    const string MAC1 = "00-20-4A-00-00-02";
-
     /// <summary>
     /// A client of the server, speaking the framing through the project's parser.
     /// </summary>

@@ -83,7 +83,10 @@ namespace EtherHoundServer
             Port.Write(record, (uint)record.Length);
         }
 
-        private static ushort Word(byte[] data, int offset)
+        /// <summary>
+        /// A 2-byte value of a record, low byte first.
+        /// </summary>
+        public static ushort Word(byte[] data, int offset)
         {
             return (ushort)(data[offset] | data[offset + 1] << 8);
         }

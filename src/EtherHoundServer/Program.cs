@@ -97,7 +97,7 @@ namespace EtherHoundServer
                     sensors.SetGlobalAutoThreshold(data[0]);
                     break;
                 case (byte)Client.Request.SETMANUALTHRESHOLD:
-                    sensors.SetGlobalManualThreshold((ushort)(data[0] | data[1] << 8));
+                    sensors.SetGlobalManualThreshold(Hound.Word(data, 0));
                     break;
                 case (byte)Client.Request.SETOUTPUT:
                     sensors.SetGlobalOutput(data[0]);

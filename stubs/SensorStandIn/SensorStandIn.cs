@@ -100,7 +100,7 @@ namespace SensorStandIn
                     Console.WriteLine("sensor " + Number + ": set auto threshold " + AutoThreshold);
                     break;
                 case Hound.SET_MANUAL_THRESHOLD:
-                    Threshold = (ushort)(d[0] | d[1] << 8);
+                    Threshold = Hound.Word(d, 0);
                     Console.WriteLine("sensor " + Number + ": set manual threshold " + Threshold);
                     break;
                 case Hound.SET_OUTPUT:
