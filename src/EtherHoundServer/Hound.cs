@@ -67,7 +67,9 @@ namespace EtherHoundServer
 
         public void SetManualThreshold(ushort threshold)
         {
-            Send(SET_MANUAL_THRESHOLD, (byte)threshold, (byte)(threshold >> 8));
+            byte[] record = { SET_MANUAL_THRESHOLD, 0, 0 };
+            Evrafen.Toolbox.ToBytes(threshold, ref record, 1);
+            Send(record);
         }
 
         /// <summary>

@@ -88,8 +88,7 @@ namespace Evrafen.Connection
             byte[] frame = new byte[inlen + 4];
             frame[0] = STX;
             frame[1] = inrec[0];
-            frame[2] = (byte)length;
-            frame[3] = (byte)(length >> 8);
+            Toolbox.ToBytes((ushort)length, ref frame, 2);
             System.Buffer.BlockCopy(inrec, 1, frame, 4, (int)length);
             frame[inlen + 3] = ETX;
             RecordOut = frame;
