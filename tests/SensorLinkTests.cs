@@ -8,6 +8,24 @@ using static Helpers;
 
 public class SensorLinkTests
 {
+    /// <summary>
+    /// A SensorCommand over a new database with the registered MACs, beside the stand-ins given.
+    /// </summary>
+    static void WithSensors(string[] registered, string[] standIns, System.Action<Evrafen.Data.Database, StandIn, SensorCommand> body)
+    {
+        Helpers.OnFormsThread(() =>
+        {
+            Evrafen.Data.Database db = Helpers.NewDatabase(registered);
+            using (StandIn standIn = new StandIn(standIns))
+            {
+                SensorCommand sc = new SensorCommand(db);
+                try { body(db, standIn, sc); }
+                finally { Helpers.Shutdown(sc); }
+            }
+            db.Close();
+        });
+    }
+
     [Fact]
     public void ParserFramesRecordsAndDropsAFrameWithABadEndByte()
     {
@@ -35,97 +53,69 @@ public class SensorLinkTests
     [Fact]
     public void RegisteredSensorIsFoundConnectedAndMirrored()
     {
-        Helpers.OnFormsThread(() =>
+        WithSensors(new[] { MAC0 }, new[] { MAC0 + "@127.0.0.2" }, (db, standIn, sc) =>
         {
-            Evrafen.Data.Database db = Helpers.NewDatabase(MAC0);
-            using (StandIn standIn = new StandIn(MAC0 + "@127.0.0.2"))
-            {
-                SensorCommand sc = new SensorCommand(db);
-                Sensor s = sc.SensorList[0];
-                Assert.True(s.connected);
-                Assert.True(Helpers.Pump(() => s.GetBandStr() == "Band 0"));
-                Assert.Equal(new[] { "127.0.0.2", "All Data", "Manual" }, new[] { s.ip, s.output_mode_str, s.auto_threshold_str });
-                DataRow row = db.GetSensors().Rows[0];
-                Assert.Equal("127.0.0.2", row["IP"]);
-                Assert.Equal(1L, System.Convert.ToInt64(row["State"]));
-                Helpers.Shutdown(sc);
-            }
-            db.Close();
+            Sensor s = sc.SensorList[0];
+            Assert.True(s.connected);
+            Assert.True(Helpers.Pump(() => s.GetBandStr() == "Band 0"));
+            Assert.Equal(new[] { "127.0.0.2", "All Data", "Manual" }, new[] { s.ip, s.output_mode_str, s.auto_threshold_str });
+            DataRow row = db.GetSensors().Rows[0];
+            Assert.Equal("127.0.0.2", row["IP"]);
+            Assert.Equal(1L, System.Convert.ToInt64(row["State"]));
         });
     }
 
     [Fact]
     public void ReadingsAreStampedAndSettingsComeBackInTheMirror()
     {
-        Helpers.OnFormsThread(() =>
+        WithSensors(new[] { MAC0, MAC1 }, new[] { MAC0 + "@127.0.0.2", MAC1 + "@127.0.0.3" }, (db, standIn, sc) =>
         {
-            Evrafen.Data.Database db = Helpers.NewDatabase(MAC0, MAC1);
-            using (StandIn standIn = new StandIn(MAC0 + "@127.0.0.2", MAC1 + "@127.0.0.3"))
-            {
-                SensorCommand sc = new SensorCommand(db);
-                Sensor s = sc.SensorList[1];
-                FocusData focus = null;
-                sc.OnFocusData += (sender, fd) => focus = fd;
+            Sensor s = sc.SensorList[1];
+            FocusData focus = null;
+            sc.OnFocusData += (sender, fd) => focus = fd;
 
-                sc.SetGlobalBand(4);
-                sc.SetGlobalOutput(0);
-                Assert.True(Helpers.Pump(() => s.GetBandStr() == "Band 4" && s.output_mode_str == "> Threshold"));
-                Assert.Equal(new byte[] { 4, 0 }, new[] { standIn.Sensors[1].Band, standIn.Sensors[1].Output });
+            sc.SetGlobalBand(4);
+            sc.SetGlobalOutput(0);
+            Assert.True(Helpers.Pump(() => s.GetBandStr() == "Band 4" && s.output_mode_str == "> Threshold"));
+            Assert.Equal(new byte[] { 4, 0 }, new[] { standIn.Sensors[1].Band, standIn.Sensors[1].Output });
 
-                standIn.Sensors[1].Focus(915, 700);
-                Assert.True(Helpers.Pump(() => focus != null));
-                Assert.Equal(new object[] { (byte)1, (ushort)915, (ushort)700, (ushort)500, (byte)4, (byte)0 },
-                             new object[] { focus.id, focus.frequency, focus.value, focus.trigger_level, focus.band, focus.output });
-                Helpers.Shutdown(sc);
-            }
-            db.Close();
+            standIn.Sensors[1].Focus(915, 700);
+            Assert.True(Helpers.Pump(() => focus != null));
+            Assert.Equal(new object[] { (byte)1, (ushort)915, (ushort)700, (ushort)500, (byte)4, (byte)0 },
+                         new object[] { focus.id, focus.frequency, focus.value, focus.trigger_level, focus.band, focus.output });
         });
     }
 
     [Fact]
     public void SensorNotFoundKeepsItsStoredIpAndGlobalSettingsSkipIt()
     {
-        Helpers.OnFormsThread(() =>
+        WithSensors(new[] { MAC1, MAC0 }, new[] { MAC0 + "@127.0.0.2" }, (db, standIn, sc) =>
         {
-            Evrafen.Data.Database db = Helpers.NewDatabase(MAC1, MAC0);
-            using (StandIn standIn = new StandIn(MAC0 + "@127.0.0.2"))
-            {
-                SensorCommand sc = new SensorCommand(db);
-                Sensor offline = sc.SensorList[0];
-                Assert.False(offline.connected);
-                Assert.Equal("127.0.0.9", offline.ip);
-                DataRow row = db.GetSensors().Rows[0];
-                Assert.Equal("127.0.0.9", row["IP"]);
-                Assert.Equal(0L, System.Convert.ToInt64(row["State"]));
+            Sensor offline = sc.SensorList[0];
+            Assert.False(offline.connected);
+            Assert.Equal("127.0.0.9", offline.ip);
+            DataRow row = db.GetSensors().Rows[0];
+            Assert.Equal("127.0.0.9", row["IP"]);
+            Assert.Equal(0L, System.Convert.ToInt64(row["State"]));
 
-                sc.SetGlobalManualThreshold(640);
-                Assert.True(Helpers.Pump(() => standIn.Sensors[0].Threshold == 640));
-                Helpers.Shutdown(sc);
-            }
-            db.Close();
+            sc.SetGlobalManualThreshold(640);
+            Assert.True(Helpers.Pump(() => standIn.Sensors[0].Threshold == 640));
         });
     }
 
     [Fact]
     public void SilentSensorIsFlaggedAndReconnectedByTheWatchdog()
     {
-        Helpers.OnFormsThread(() =>
+        WithSensors(new[] { MAC0, MAC1 }, new[] { MAC0 + "@127.0.0.2", MAC1 + "@127.0.0.3" }, (db, standIn, sc) =>
         {
-            Evrafen.Data.Database db = Helpers.NewDatabase(MAC0, MAC1);
-            using (StandIn standIn = new StandIn(MAC0 + "@127.0.0.2", MAC1 + "@127.0.0.3"))
-            {
-                SensorCommand sc = new SensorCommand(db);
-                standIn.Sensors[0].Stop();
-                standIn.Sensors[1].Stop();
-                Assert.True(Helpers.Pump(() => sc.SensorList[0].NoResponse && sc.SensorList[1].NoResponse, 35000));
-                standIn.Sensors[0].Start();
-                standIn.Sensors[1].Start();
-                standIn.Sensors[1].Band = 6;
-                Assert.True(Helpers.Pump(() => sc.SensorList[1].GetBandStr() == "Band 6" && !sc.SensorList[1].NoResponse, 25000));
-                Assert.Equal(1L, System.Convert.ToInt64(db.GetSensors().Rows[1]["State"]));
-                Helpers.Shutdown(sc);
-            }
-            db.Close();
+            standIn.Sensors[0].Stop();
+            standIn.Sensors[1].Stop();
+            Assert.True(Helpers.Pump(() => sc.SensorList[0].NoResponse && sc.SensorList[1].NoResponse, 35000));
+            standIn.Sensors[0].Start();
+            standIn.Sensors[1].Start();
+            standIn.Sensors[1].Band = 6;
+            Assert.True(Helpers.Pump(() => sc.SensorList[1].GetBandStr() == "Band 6" && !sc.SensorList[1].NoResponse, 25000));
+            Assert.Equal(1L, System.Convert.ToInt64(db.GetSensors().Rows[1]["State"]));
         });
     }
 }
