@@ -18,6 +18,19 @@ public class DatabaseTests
         Assert.Equal("", AccessType.GetString(7));
         Assert.Equal("", AlertType.GetString(9));
         db.Close();
+
+        // The admin password is a setting.
+        Evrafen.Registry.Save.Write("AdminPassword", "Kf8-q2");
+        try
+        {
+            db = Helpers.NewDatabase();
+            Assert.Equal("Kf8-q2", db.GetUserAccount("admin").Rows[0]["Password"]);
+            db.Close();
+        }
+        finally
+        {
+            Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Evrafen.Registry.Restore.KEY, true).DeleteValue("AdminPassword");
+        }
     }
 
     [Fact]

@@ -143,8 +143,8 @@ namespace Evrafen.Data
 
         #region Database utilities
         /// <summary>
-        /// Unlike ExecuteNonQuery, errors are rethrown as a plain Exception carrying only the
-        /// message, so callers catching SQLiteException never see them.
+        /// Unlike ExecuteNonQuery, errors are rethrown as they are, so callers catching
+        /// SQLiteException see them.
         /// </summary>
         public System.Data.DataTable ExecuteQuery(string sql)
         {
@@ -157,9 +157,9 @@ namespace Evrafen.Data
                 dt.Load(reader);
                 reader.Close();
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
-                throw new System.Exception(e.Message);
+                throw;
             }
             return dt;
         }
@@ -176,9 +176,9 @@ namespace Evrafen.Data
                 dt.Load(reader);
                 reader.Close();
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
-                throw new System.Exception(e.Message);
+                throw;
             }
             return dt;
         }
@@ -255,14 +255,15 @@ namespace Evrafen.Data
 
         /// <summary>
         /// Each table gets a row with Id 0 so MAX(Id) is never null; the list queries skip it with
-        /// ID&gt;0. The admin account is then inserted with Id 1 and access 0xff (Administrator).
+        /// ID&gt;0. The admin account is then inserted with Id 1 and access 0xff (Administrator), its
+        /// password read from the setting AdminPassword.
         /// </summary>
         public void CreateTables()
         {
             AddTable(CT_ACCOUNT);
             // Must come before the admin insert so GetMaxID returns 0 and admin receives Id 1.
             InsertUserAccount(0, "", "", "", 0, 0);
-            InsertUserAccount("admin", "password", "", 0, 0xff);
+            InsertUserAccount("admin", Evrafen.Registry.Restore.Read("AdminPassword", "password"), "", 0, 0xff);
             AddTable(CT_SENSOR);
             InsertSensor(0, "", "", "", "", "", "", "", 0, 0, 0, 0);
             AddTable(CT_DATA);
