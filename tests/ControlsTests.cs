@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Evrafen.Connection;
 using Evrafen.Controls;
@@ -51,6 +52,18 @@ public class ControlsTests
                 Assert.Equal(Color.Red.ToArgb(), PixelOf(chart, 227, 200).ToArgb());
                 Assert.NotEqual(Color.Red.ToArgb(), PixelOf(chart, 94, 260).ToArgb());
                 Assert.NotEqual(Color.Red.ToArgb(), PixelOf(chart, 405, 260).ToArgb());
+
+                // Placed low in its parent, the bottom caption still sits at 285..295 below the
+                // chart, and one division puts the one sample at the left edge.
+                Temporal low = new Temporal(form) { Bounds = new Rectangle(0, 1000, 500, 300), BottomCaption = "MMMMMMMMMMMMMMMMMMMM" };
+                low.XDivisions = 1;
+                low.PushData(80, 50);
+                Assert.Equal(Color.PaleGoldenrod.ToArgb(), PixelOf(low, 100, 240).ToArgb());
+                using (Bitmap bitmap = new Bitmap(low.Width, low.Height))
+                {
+                    low.DrawToBitmap(bitmap, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
+                    Assert.Contains(Enumerable.Range(50, 400), x => Enumerable.Range(285, 10).Any(y => bitmap.GetPixel(x, y).ToArgb() != Color.Black.ToArgb()));
+                }
             }
         });
     }

@@ -27,10 +27,11 @@ namespace Evrafen
 
         /// <summary>
         /// The font's family and style at the largest whole point size from minPoints to maxPoints
-        /// at which the sample fits the area; minPoints where none fits.
+        /// at which the sample fits the area; minPoints where none fits. The font given is disposed.
         /// </summary>
         public static Font MaxFont(int minPoints, int maxPoints, SizeF area, string sample, Font font)
         {
+            using (font)
             using (Bitmap bitmap = new Bitmap(1, 1))
             using (Graphics g = Graphics.FromImage(bitmap))
             {
@@ -42,8 +43,8 @@ namespace Evrafen
                         return f;
                     f.Dispose();
                 }
+                return new Font(font.FontFamily, minPoints, font.Style, GraphicsUnit.Point);
             }
-            return new Font(font.FontFamily, minPoints, font.Style, GraphicsUnit.Point);
         }
     }
 }

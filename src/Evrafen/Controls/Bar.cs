@@ -24,6 +24,8 @@ namespace Evrafen.Controls
         {
             this.Parent = c;
             InitializeComponent();
+            // The designer sets Size before it hooks Resize, so the plot area is laid out here once.
+            Bar_Resize(this, EventArgs.Empty);
             sfr.Alignment = StringAlignment.Far;
             sfr.LineAlignment = StringAlignment.Center;
         }
@@ -49,6 +51,8 @@ namespace Evrafen.Controls
 
             // get rid of our buffer.
             objGraphics.Dispose();
+            objBitmap.Dispose();
+            Scale.Dispose();
         }
 
         private void DrawGrid(Graphics g)
@@ -83,6 +87,9 @@ namespace Evrafen.Controls
             }
             // Bottom wall
             g.DrawLine(ThickWhite, l, b, r, b);
+            TBig.Dispose();
+            T.Dispose();
+            TSmall.Dispose();
         }
 
         private void DrawData(Graphics g)
@@ -95,7 +102,8 @@ namespace Evrafen.Controls
             s.LineAlignment = StringAlignment.Near;
             RectangleF rf = new RectangleF();
 
-            g.FillRectangle(new SolidBrush(StatusColor), GetBarRect());
+            using (SolidBrush status = new SolidBrush(StatusColor))
+                g.FillRectangle(status, GetBarRect());
 
             int y = GetY((UInt16)Threshold);
             g.DrawLine(Pens.Yellow, l, y, r, y);
@@ -116,6 +124,8 @@ namespace Evrafen.Controls
             rf.Y = y - Height / 20;
             g.DrawLine(Pens.Silver, l, y, r, y);
             g.DrawString("LO", T, Brushes.Silver, rf, s);
+            T.Dispose();
+            s.Dispose();
         }
 
         private Rectangle GetBarRect()
@@ -141,14 +151,14 @@ namespace Evrafen.Controls
         private void Bar_Resize(object sender, EventArgs e)
         {
             // Plot area spans 30% to 90% of the width and 10% to 90% of the height. At 367x281
-            // this gives l=110, r=330, t=28, b=252, w=220, h=224. Everything stays zero until the
-            // first Resize.
+            // this gives l=110, r=330, t=28, b=252, w=220, h=224. Also run once by the constructor.
             l = this.Width * 30 / 100;
             r = this.Width * 90 / 100;
             t = this.Height * 10 / 100;
             b = this.Height * 90 / 100;
             w = r - l;
             h = b - t;
+            this.Invalidate();
         }
 
         public void NewData(double val, double threshold)

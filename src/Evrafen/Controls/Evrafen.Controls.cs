@@ -72,6 +72,8 @@ namespace Evrafen.Controls
             sfr.Alignment = StringAlignment.Far;
             sfr.LineAlignment = StringAlignment.Center;
             InitializeComponent();
+            // The designer sets Size before it hooks Resize, so the chart is laid out here once.
+            Temporal_Resize(this, EventArgs.Empty);
         }
 
         protected override void Dispose(bool disposing)
@@ -131,13 +133,14 @@ namespace Evrafen.Controls
             // Threshold is the value from the last PushData call, and the line is drawn at that
             // level across the whole chart.
             int ty = ToChartY(Threshold);
-            RectangleF R = new RectangleF(ChartRight, ty, this.Width - ChartRight, (this.Bottom - ChartBottom) / 4);
+            RectangleF R = new RectangleF(ChartRight, ty, this.Width - ChartRight, (this.Height - ChartBottom) / 4);
             Font f = new Font(FontFamily.GenericSansSerif, 16, FontStyle.Regular, GraphicsUnit.Point);
             f = Toolbox.MaxFont(8, 24, R.Size, "XXXXXX", f);
             // now draw the Threshold line
             g.DrawLine(Pens.Yellow, new Point(ChartLeft, ToChartY(Threshold)),
                 new Point(ChartRight, ToChartY(Threshold)));
             g.DrawString("THRESHOLD", f, Brushes.Yellow, R, sf);
+            f.Dispose();
         }
 
         /// <summary>
@@ -234,9 +237,9 @@ namespace Evrafen.Controls
                 int XStep = ChartWidth / LegendX.Count;
                 int lx = ChartLeft;
                 Font fxl = new Font(FontFamily.GenericSansSerif, 16, FontStyle.Regular, GraphicsUnit.Point);
-                r.Y = ChartBottom + (this.Bottom - ChartBottom) / 4;
+                r.Y = ChartBottom + (this.Height - ChartBottom) / 4;
                 r.X = lx - (XStep / 2);
-                r.Height = (this.Bottom - ChartBottom) / 4;
+                r.Height = (this.Height - ChartBottom) / 4;
                 r.Width = XStep;
                 fxl = Toolbox.MaxFont(8, 24, r.Size, "XXXXXX", fxl);
                 int i = 0;
@@ -248,7 +251,7 @@ namespace Evrafen.Controls
                     if (lx != ChartLeft)
                     {
                         g.DrawString(s, fxl, Brushes.White, r, sf);
-                        g.DrawLine(Pens.Silver, lx, ChartTop, lx, ChartBottom + ((this.Bottom - ChartBottom) / 8));
+                        g.DrawLine(Pens.Silver, lx, ChartTop, lx, ChartBottom + ((this.Height - ChartBottom) / 8));
                     }
                     i++;
                     // Each position is computed from ChartLeft rather than by adding XStep, so
@@ -257,7 +260,11 @@ namespace Evrafen.Controls
                     r.X = lx - (XStep / 2);
 
                 }
+                fxl.Dispose();
             }
+            tf.Dispose();
+            tf2.Dispose();
+            dvf.Dispose();
         }
 
         private void DrawData(Graphics g)
@@ -331,12 +338,13 @@ namespace Evrafen.Controls
                         gp2.CloseFigure();
                         lastmin = da2[i - Math.Max(0, XDivisions - XData.Count)].Minute;
                         // add timestamp
-                        RectangleF R = new RectangleF(current.X, ChartBottom, ChartWidth / 20, (this.Bottom - ChartBottom) / 4);
+                        RectangleF R = new RectangleF(current.X, ChartBottom, ChartWidth / 20, (this.Height - ChartBottom) / 4);
                         Font f = new Font(FontFamily.GenericSansSerif, 16, FontStyle.Regular, GraphicsUnit.Point);
                         f = Toolbox.MaxFont(8, 24, R.Size, "XXXXXX", f);
                         // The bool[] named sf above hides the StringFormat field, so this.sf is
                         // needed here.
                         g.DrawString(da2[i - Math.Max(0, XDivisions - XData.Count)].ToShortTimeString(), f, Brushes.White, R, this.sf);
+                        f.Dispose();
                     }
                 }
             }
@@ -359,14 +367,17 @@ namespace Evrafen.Controls
             if (points.Length >= 2)
                 g.DrawLines(Pens.White, points);
             g.DrawPath(Pens.White, gp2);
+            gp.Dispose();
+            gph.Dispose();
+            gp2.Dispose();
         }
 
         int ToChartX(int val)
         {
             // Divides by XDivisions - 1 so slot 0 lands on ChartLeft and the last slot on
             // ChartRight. With a width of 400 and 300 divisions, slot 299 maps to 299 * 400 / 299
-            // = 400.
-            return Math.Min(Math.Max(ChartLeft, val * ChartWidth / (XDivisions - 1) + ChartLeft), ChartRight);
+            // = 400. With one division, the only slot lands on ChartLeft.
+            return Math.Min(Math.Max(ChartLeft, val * ChartWidth / Math.Max(1, XDivisions - 1) + ChartLeft), ChartRight);
         }
         /// <summary>
         /// Maps 0 to YMax - YMin onto ChartBottom up to ChartTop, clamped so out-of-range values
@@ -406,9 +417,9 @@ namespace Evrafen.Controls
             LeftCaptionRect.Width = Math.Abs(ChartHeight); 
             LeftCaptionRect.Height = ChartLeft / 2;
             BottomCaptionRect.X = ChartLeft;
-            BottomCaptionRect.Y = (this.Bottom + ChartBottom) / 2;
+            BottomCaptionRect.Y = (this.Height + ChartBottom) / 2;
             BottomCaptionRect.Width = ChartWidth;
-            BottomCaptionRect.Height = (this.Bottom - ChartBottom) / 3;
+            BottomCaptionRect.Height = (this.Height - ChartBottom) / 3;
     }
     }
 }
