@@ -56,7 +56,7 @@ static class Helpers
             DisposeWatchDog(s);
     }
 
-    static void DisposeWatchDog(object o)
+    public static void DisposeWatchDog(object o)
     {
         FieldInfo f = o.GetType().GetField("WatchDog", BindingFlags.NonPublic | BindingFlags.Instance);
         ((System.Windows.Forms.Timer)f.GetValue(o)).Dispose();

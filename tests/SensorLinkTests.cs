@@ -50,6 +50,40 @@ public class SensorLinkTests
                      new object[] { parser.RecordID, parser.RecordLength, parser.RecordData });
     }
 
+    /// <summary>
+    /// A connection that hands each write back as the next read.
+    /// </summary>
+    class LoopConnection : IConnection
+    {
+        System.Collections.Concurrent.ConcurrentQueue<byte[]> Pending = new System.Collections.Concurrent.ConcurrentQueue<byte[]>();
+        public bool Open(uint devnum) { return true; }
+        public void Close() { }
+        public int Read(ref byte[] buffer, uint maxlen)
+        {
+            byte[] b;
+            if (!Pending.TryDequeue(out b))
+                return -1;
+            b.CopyTo(buffer, 0);
+            return b.Length;
+        }
+        public int Write(byte[] buffer, uint length) { Pending.Enqueue(buffer); return (int)length; }
+    }
+
+    [Fact]
+    public void PortalClosedAndConnectedAgainCarriesRecords()
+    {
+        Portal portal = new Portal(new EVRAFENParser(), new LoopConnection());
+        RecordEventArgs record = null;
+        portal.NewRecord += (sender, e) => record = e;
+        portal.Connect(0);
+        portal.Close();
+        Assert.True(portal.Connect(0));
+        portal.Write(new byte[] { 0x82, 7 }, 2);
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => record != null, 3000));
+        Assert.Equal(new byte[] { 7 }, record.Data);
+        portal.Close();
+    }
+
     [Fact]
     public void RegisteredSensorIsFoundConnectedAndMirrored()
     {
@@ -100,6 +134,16 @@ public class SensorLinkTests
 
             sc.SetGlobalManualThreshold(640);
             Assert.True(Helpers.Pump(() => standIn.Sensors[0].Threshold == 640));
+
+            // A reload drops the old sensors, and one stored with no address is listed as 0.0.0.0.
+            List<Sensor> old = new List<Sensor>(sc.SensorList);
+            db.UpdateSensor(MAC1, "Sensor0", "Desc0", "", "", 1, 0, 0, 0);
+            sc.LoadList();
+            old.ForEach(Helpers.DisposeWatchDog);
+            Assert.False(old[1].connected);
+            byte[] packet;
+            sc.MakeSensorListPacket(out packet);
+            Assert.Equal(new byte[] { 0, 0, 0, 0 }, new[] { packet[4], packet[5], packet[6], packet[7] });
         });
     }
 

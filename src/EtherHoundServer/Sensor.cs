@@ -139,6 +139,8 @@ namespace EtherHoundServer
             bool ret = false;
             try
             {
+                // A connection still open is closed first, so its Hound stops raising events.
+                Disconnect();
                 tcpip = new Evrafen.Connection.TCPIP(this.ip, 10001);
                 Port = new Evrafen.Connection.Portal(bparser, tcpip);
                 // Set a timeout just in case the sensor is not connected or available

@@ -34,6 +34,8 @@ namespace EtherHoundServer
             Sensor s;
             UDP udp = new UDP();
             udp.LoadMacList();
+            // A reload first disconnects the sensors it replaces.
+            Shutdown();
             SensorList.Clear();
             System.Data.DataTable dt = db.GetSensors();
             short id=0;
@@ -182,9 +184,10 @@ namespace EtherHoundServer
                 foreach (Sensor s in SensorList)
                 {
                     Evrafen.Toolbox.ToBytes(s.id, ref packet, offset); offset += 2;
-                    // Throws on an IP string that does not parse; every sensor needs a usable
-                    // stored or found address.
-                    System.Net.IPAddress ipa = System.Net.IPAddress.Parse(s.ip);
+                    // A sensor with no usable stored or found address is listed as 0.0.0.0.
+                    System.Net.IPAddress ipa;
+                    if (!System.Net.IPAddress.TryParse(s.ip, out ipa))
+                        ipa = System.Net.IPAddress.Any;
                     Evrafen.Toolbox.ToBytes((int)ipa.Address, ref packet, offset);
                     offset += 4;
                     for (n = 0; n < 6; n++)

@@ -86,14 +86,14 @@ namespace Evrafen.Connection
             UInt16 result;
             // Reparsing drops leading zeros ("007" becomes "7") and clears anything non-numeric.
             // The reassignment raises TextChanged again, and that second pass leaves the text
-            // unchanged. MaxLength 3 caps a field at 999.
+            // unchanged. A value above 255 becomes 255.
             if (!UInt16.TryParse(SubAddress[address].Text, out result))
             {
                 SubAddress[address].Text = "";
             }
             else
             {
-                SubAddress[address].Text = result.ToString();
+                SubAddress[address].Text = Math.Min(result, (UInt16)255).ToString();
             }
             // Advance on to next sub address
             if (SubAddress[address].Text.Length == 3 && address < 4)

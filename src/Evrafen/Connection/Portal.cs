@@ -94,8 +94,8 @@ namespace Evrafen.Connection
         {
             ShuttingDown = false;
 
-            // Init Q's. 
-            WriteQ = new Queue();
+            // Init Q's. The write queue is filled by callers and emptied by the send thread.
+            WriteQ = Queue.Synchronized(new Queue());
             WriteQ.Clear();
 
             ReadQ = new Queue();
@@ -141,6 +141,15 @@ namespace Evrafen.Connection
                 {
                     if (Connection.Open(devnum))
                     {
+                        // Threads left from an earlier connection are ended first, so only one
+                        // pair runs after a Close or a failed write.
+                        if (ReceiveThread != null)
+                        {
+                            ShuttingDown = true;
+                            ReceiveThread.Join();
+                            SendThread.Join();
+                        }
+                        ShuttingDown = false;
                         // Connected is set before the threads start, so their loops work at once.
                         Connected = true;
                         StatusString = "Connected";
@@ -302,12 +311,13 @@ namespace Evrafen.Connection
         public event RecordEventHandler NewRecord;
         /// <summary>
         /// Raised on the receive thread, so handlers touching controls must marshal to the UI
-        /// thread. With no subscriber the call throws into the catch in Receive.
+        /// thread. With no subscriber the record is dropped.
         /// </summary>
         protected virtual void OnNewRecord(RecordEventArgs e)
         {
             // Invokes the delegates. 
-            NewRecord(this, e);
+            if (NewRecord != null)
+                NewRecord(this, e);
         }
     }
 }
