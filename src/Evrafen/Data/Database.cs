@@ -143,43 +143,29 @@ namespace Evrafen.Data
 
         #region Database utilities
         /// <summary>
-        /// Unlike ExecuteNonQuery, errors are rethrown as they are, so callers catching
+        /// Unlike ExecuteNonQuery, errors are not caught here, so callers catching
         /// SQLiteException see them.
         /// </summary>
         public System.Data.DataTable ExecuteQuery(string sql)
         {
             System.Data.DataTable dt = new System.Data.DataTable();
-            try
-            {
-                System.Data.SQLite.SQLiteCommand cmd = new System.Data.SQLite.SQLiteCommand(SqlConnect);
-                cmd.CommandText = sql;
-                System.Data.SQLite.SQLiteDataReader reader = cmd.ExecuteReader();
-                dt.Load(reader);
-                reader.Close();
-            }
-            catch (System.Exception)
-            {
-                throw;
-            }
+            System.Data.SQLite.SQLiteCommand cmd = new System.Data.SQLite.SQLiteCommand(SqlConnect);
+            cmd.CommandText = sql;
+            System.Data.SQLite.SQLiteDataReader reader = cmd.ExecuteReader();
+            dt.Load(reader);
+            reader.Close();
             return dt;
         }
 
         private System.Data.DataTable ExecuteQuery(string sql, params string[] values)
         {
             System.Data.DataTable dt = new System.Data.DataTable();
-            try
-            {
-                System.Data.SQLite.SQLiteCommand cmd = new System.Data.SQLite.SQLiteCommand(SqlConnect);
-                cmd.CommandText = sql;
-                AddParameters(cmd, values);
-                System.Data.SQLite.SQLiteDataReader reader = cmd.ExecuteReader();
-                dt.Load(reader);
-                reader.Close();
-            }
-            catch (System.Exception)
-            {
-                throw;
-            }
+            System.Data.SQLite.SQLiteCommand cmd = new System.Data.SQLite.SQLiteCommand(SqlConnect);
+            cmd.CommandText = sql;
+            AddParameters(cmd, values);
+            System.Data.SQLite.SQLiteDataReader reader = cmd.ExecuteReader();
+            dt.Load(reader);
+            reader.Close();
             return dt;
         }
 
