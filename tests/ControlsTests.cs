@@ -58,10 +58,10 @@ public class ControlsTests
                 Temporal low = new Temporal(form) { Bounds = new Rectangle(0, 1000, 500, 300), BottomCaption = "MMMMMMMMMMMMMMMMMMMM" };
                 low.XDivisions = 1;
                 low.PushData(80, 50);
-                Assert.Equal(Color.PaleGoldenrod.ToArgb(), PixelOf(low, 100, 240).ToArgb());
                 using (Bitmap bitmap = new Bitmap(low.Width, low.Height))
                 {
                     low.DrawToBitmap(bitmap, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
+                    Assert.Equal(Color.PaleGoldenrod.ToArgb(), bitmap.GetPixel(100, 240).ToArgb());
                     Assert.Contains(Enumerable.Range(50, 400), x => Enumerable.Range(285, 10).Any(y => bitmap.GetPixel(x, y).ToArgb() != Color.Black.ToArgb()));
                 }
             }
